@@ -27,11 +27,14 @@ namespace ApplicationBase
 		{
 			try
 			{
+				while(StartupThread.IsAlive && !_StartupForm.IsHandleCreated) // Invoke braucht das Handle des Fensters 
+					System.Threading.Thread.Sleep(10);
 				_StartupForm.Invoke(new CloseHandler(_StartupForm.Close)); 
 			}
 			catch(Exception)
 			 {
 			}
+			StartupThread.Join(); // erst wenn der Thread beendet ist, darf ein neues Fenster geöffnet werden 
 		}
 		private delegate void CloseHandler ();
 
@@ -81,7 +84,7 @@ namespace ApplicationBase
 		DBAL.Forms.DBLoginResult ShowServerLoginDialog() 
 		{ 
 			if(_StartupFormThread != null)
-				_StartupFormThread._StartupForm.Close(); 
+				_StartupFormThread.CloseStartUpForm(); 
 
 			DBAL.Forms.ServerLoginDialog dlg = new DBAL.Forms.ServerLoginDialog(_Server.Info); 
 
