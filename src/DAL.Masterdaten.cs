@@ -70,7 +70,7 @@ namespace DAL.Masterdaten
 			get
 			{
 				if(_Version == null)
-					_Version = new VersionItemView(Lesen("SELECT Major, Minor, Build, Datum FROM Datenbankversion").Rows[0]);
+					_Version = new VersionItemView(Lesen("SELECT Major, Minor, Build, Datum FROM Datenbankversion")[0]);
 				return _Version;
 			}
 		}
@@ -80,12 +80,7 @@ namespace DAL.Masterdaten
 			get
 			{
 				if(_Benutzer == null)
-				{
-					System.Data.DataRowCollection rows = Lesen("SELECT Benutzername, Passwort FROM Benutzer ORDER BY Benutzername").Rows;
-					_Benutzer = new BenutzerItemView[rows.Count];
-					for(int i = 0; i < rows.Count; i++)
-						_Benutzer[i] = new BenutzerItemView(rows[i]);
-				}
+					_Benutzer = Array.ConvertAll(Lesen("SELECT Benutzername, Passwort FROM Benutzer ORDER BY Benutzername"), delegate(System.Data.DataRow row) { return new BenutzerItemView(row); });
 				return _Benutzer;
 			}
 		}
@@ -95,12 +90,7 @@ namespace DAL.Masterdaten
 			get
 			{
 				if(_Firmen == null)
-				{
-					System.Data.DataRowCollection rows = Lesen("SELECT * FROM Firmen").Rows;
-					_Firmen = new FirmaItemView[rows.Count];
-					for(int i = 0; i < rows.Count; i++)
-						_Firmen[i] = new FirmaItemView(rows[i]);
-				}
+					_Firmen = Array.ConvertAll(Lesen("SELECT * FROM Firmen"), delegate(System.Data.DataRow row) { return new FirmaItemView(row); });
 				return _Firmen;
 			}
 		}
@@ -113,9 +103,12 @@ namespace DAL.Masterdaten
 			_Firmen = null;
 		}
 
-		private System.Data.DataTable Lesen(string cmdText)
+		private System.Data.DataRow[] Lesen(string cmdText)
 		{
-			return _Database.ServerConnection.ExecuteTable(cmdText);
+			System.Data.DataRowCollection rows = _Database.ServerConnection.ExecuteTable(cmdText).Rows;
+			System.Data.DataRow[] Zeilen = new System.Data.DataRow[rows.Count];
+			rows.CopyTo(Zeilen, 0);
+			return Zeilen;
 		}
 	}
 }

@@ -95,7 +95,8 @@ namespace Tests
 			if(f == null || f == _Beantwortet)
 				return;
 			_Beantwortet = f;
-			object Meldung = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance) == null ? "" : f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+			FieldInfo Meldungsfeld = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+			object Meldung = Meldungsfeld == null ? "" : Meldungsfeld.GetValue(f);
 			Protokoll.Add(f.Text + ": " + Meldung + Hintergrund);
 			Action<Form> Antwort = _Antworten.Count > 0 ? _Antworten.Dequeue() : delegate(Form x) { Protokoll.Add("unerwartet"); x.Close(); };
 			f.BeginInvoke(Antwort, f);
