@@ -89,6 +89,7 @@ namespace ApplicationBase
 			DBAL.Forms.ServerLoginDialog dlg = new DBAL.Forms.ServerLoginDialog(_Server.Info); 
 
 			dlg.ShowDialog(); 
+			dlg.Dispose(); 
 
 			if(dlg.DBLoginResult == DBAL.Forms.DBLoginResult.Cancel) 
 				return DBAL.Forms.DBLoginResult.Cancel; 
@@ -245,7 +246,10 @@ namespace ApplicationBase
 								// Login 
 								LoginDialog dlg = new LoginDialog(md.Benutzer, ShowAdministratorAccount); 
 
-								if(dlg.ShowDialog() == System.Windows.Forms.DialogResult.Retry)
+								System.Windows.Forms.DialogResult LoginResult = dlg.ShowDialog(); 
+								dlg.Dispose(); 
+
+								if(LoginResult == System.Windows.Forms.DialogResult.Retry)
 								{
 									restart = true; 
 									break; 
@@ -317,8 +321,8 @@ namespace ApplicationBase
 					   
 				SQLCommandString = Tabellennamen.ReplaceTablenames(SQLCommandString);  
 
-				string IstWert =  (string)Database.ServerConnection.ExecuteScalar(SQLCommandString);  
-				if (IstWert[0] != 'N')
+				string IstWert =  Convert.ToString(Database.ServerConnection.ExecuteScalar(SQLCommandString));  
+				if (IstWert == "" || IstWert[0] != 'N')
 				{
 					if(md.Version.Major < 2 && md.Version.Minor < 2 && md.Version.Build < 17)
 						System.Windows.Forms.MessageBox.Show("Ihre GalleLin Version ist SEHR alt.\nAuf www.produkt-updates.example finden sie die aktuellste GALLELIN Version.", "Update - Hinweis", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
@@ -381,6 +385,7 @@ namespace ApplicationBase
 
 
 
+				cmdText = "";
 				if(DateTime.Today < new DateTime(2025,7,31))
 					cmdText = "if (exists (select * from sysobjects as o where o.name = '$ARTIKELBATCHNUMMERNEU$')) begin EXEC SP_RENAME '$ARTIKELBATCHNUMMERNEU$', '$ARTIKELBATCHNUMMER$' end ";
 				cmdText = Tabellennamen.ReplaceTablenames(cmdText);

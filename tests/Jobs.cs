@@ -155,6 +155,17 @@ namespace Tests
 			Protokoll.Clear();
 			Starte(new TestApp(), false, Anmeldung, OK);
 			Assert.StartsWith("Update - Hinweis: Ihre GalleLin Version ist älter als 1 Jahr.", Protokoll[4]);
+
+			// fehlt der Schalter oder ist er leer, gilt er nicht als 'N'
+			foreach(string Fehlt in new string[] { "UPDATE F01_Konstanten SET Wert = ''", "DELETE FROM F01_Konstanten" })
+			{
+				Sql(Fehlt + " WHERE Kennung = 'PRJSCHALTER' AND Nummer = 0");
+				Protokoll.Clear();
+				TestApp App = new TestApp();
+				Starte(App, false, Anmeldung, OK);
+				Assert.StartsWith("Update - Hinweis: ", Protokoll[4]);
+				Assert.Single(App.Angemeldet);
+			}
 		}
 
 		[Fact]
