@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <exdoc>Die Regeln, auf denen die Jobs stehen.</exdoc> 
+	/// <exdoc>Die Regeln, auf denen die Abläufe stehen.</exdoc> 
 	public class Regeln : Testbasis
 	{
 		DBAL.ServerConnection Verbinde()

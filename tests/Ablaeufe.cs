@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Tests
 {
-	/// <exdoc>Je Job ein Start des Programms, wie example/ es zusammensetzt.</exdoc> 
-	public class Jobs : Testbasis
+	/// <exdoc>Je Ablauf ein Start des Programms, wie example/ es zusammensetzt.</exdoc> 
+	public class Ablaeufe : Testbasis
 	{
 		Action<Form> Ja = Antwort(DialogResult.Yes), Nein = Antwort(DialogResult.No), OK = Antwort(DialogResult.OK), Abbrechen = Antwort(DialogResult.Cancel);
 		Action<Form> Anmeldung = Login("Max Muster", "muster", Keys.Return, Keys.Return);
@@ -18,7 +18,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job01_Startfenster_ist_vor_der_Serveranmeldung_geschlossen()
+		public void Startfenster_ist_vor_der_Serveranmeldung_geschlossen()
 		{
 			TestApp App = new TestApp();
 			Starte(App, false, Server(Datenbank), Anmeldung);
@@ -29,7 +29,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job02_Erststart_speichert_die_Anmeldung_verschluesselt_der_Folgestart_fragt_nicht()
+		public void Erststart_speichert_die_Anmeldung_verschluesselt_der_Folgestart_fragt_nicht()
 		{
 			Starte(new TestApp(), false, Server(Datenbank), Anmeldung);
 			string Datei = System.IO.File.ReadAllText(Konfigurationsdatei);
@@ -50,7 +50,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job03_Server_nicht_erreichbar_fragt_erneut()
+		public void Server_nicht_erreichbar_fragt_erneut()
 		{
 			TestApp App = new TestApp();
 			Starte(App, false, Server(Datenbank + ".fehlt"), OK, Server(Datenbank), Anmeldung);
@@ -61,7 +61,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job04_Datenbank_neuer_als_Programm()
+		public void Datenbank_neuer_als_Programm()
 		{
 			Sql("UPDATE Datenbankversion SET Minor = Minor + 1");
 			TestApp App = new TestApp();
@@ -73,7 +73,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job05_Datenbank_aelter_Update_mit_Datensicherung()
+		public void Datenbank_aelter_Update_mit_Datensicherung()
 		{
 			Sql("UPDATE Datenbankversion SET Major = Major - 1, Datum = '2020-01-01'");
 			TestApp App = new TestApp();
@@ -89,7 +89,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job05_Datenbank_aelter_ohne_Update_verlangt_ProgrammUpdate()
+		public void Datenbank_aelter_ohne_Update_verlangt_ProgrammUpdate()
 		{
 			Sql("UPDATE Datenbankversion SET Major = Major - 1");
 			Starte(new TestApp(), false, Server(Datenbank), Nein, OK, Abbrechen);
@@ -99,7 +99,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job05_fehlgeschlagenes_Update_wird_gemeldet()
+		public void Fehlgeschlagenes_Update_wird_gemeldet()
 		{
 			Sql("UPDATE Datenbankversion SET Major = Major - 1; CREATE TRIGGER Sperre BEFORE UPDATE ON Datenbankversion BEGIN SELECT RAISE(ABORT, 'gesperrt'); END");
 			Starte(new TestApp(), false, Server(Datenbank), Ja, Ja, OK, OK, OK, Abbrechen);
@@ -110,7 +110,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job06_neuerer_Build_wird_still_gespeichert()
+		public void Neuerer_Build_wird_still_gespeichert()
 		{
 			Sql("UPDATE Datenbankversion SET Build = Build - 1");
 			Starte(new TestApp(), false, Server(Datenbank), Anmeldung);
@@ -120,7 +120,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job07_Benutzeranmeldung()
+		public void Benutzeranmeldung()
 		{
 			TestApp App = new TestApp();
 			Starte(App, false, Server(Datenbank), Login("Max Muster", "falsch", Keys.Return, Keys.Return), OK, Login("Niemand", "", Keys.Return), OK, Login("Max Muster", "muster", Keys.Return));
@@ -133,7 +133,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job07_Administrator_F7_und_Esc()
+		public void Administrator_F7_und_Esc()
 		{
 			TestApp App = new TestApp();
 			Starte(App, true, Server(Datenbank), Login("Administrator", "admin", Keys.F7), Server(Datenbank), Login("", "", Keys.Escape));
@@ -145,7 +145,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job08_Update_Hinweis_je_Firma()
+		public void Update_Hinweis_je_Firma()
 		{
 			Sql("UPDATE Datenbankversion SET Datum = '2020-01-01'; UPDATE F01_Konstanten SET Wert = 'N'");
 			Starte(new TestApp(), false, Server(Datenbank), Anmeldung);
@@ -169,7 +169,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job09_Konstanten_je_Firma_und_leerer_Datenpfad()
+		public void Konstanten_je_Firma_und_leerer_Datenpfad()
 		{
 			Sql("INSERT INTO F01_Konstanten VALUES ('x', 'PFADNAMEN', 'Pfad', '', 99, 0)");
 			Starte(new TestApp(), false, Server(Datenbank), Anmeldung);
@@ -181,7 +181,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job10_MainFunction_ungleich_0_bringt_die_Anmeldung_zurueck()
+		public void MainFunction_ungleich_0_bringt_die_Anmeldung_zurueck()
 		{
 			TestApp App = new TestApp();
 			App.Wiederholungen = 1;
@@ -192,7 +192,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job11_fehlerhafter_Befehl_zeigt_den_Serverfehler()
+		public void Fehlerhafter_Befehl_zeigt_den_Serverfehler()
 		{
 			Sql("DROP TABLE F01_Konstanten");
 			TestApp App = new TestApp();
@@ -203,7 +203,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job12_Symbol_zeigt_die_Verbindung_und_geht_mit_Dispose()
+		public void Symbol_zeigt_die_Verbindung_und_geht_mit_Dispose()
 		{
 			TestApp App = new TestApp();
 			NotifyIcon Symbol = ((DBAL.Forms.ServerConnectionInfoNotifyIcon)App.Feld("_ServerConnectionInfoNotifyIcon")).NotifyIcon;
