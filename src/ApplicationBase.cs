@@ -146,8 +146,7 @@ namespace ApplicationBase
 		/// <exdoc>Startup Login.</exdoc> 
 		protected int StartUpLogin(bool ShowAdministratorAccount)  
 		{ 	
-			string ConfigfileName = "GALLELIN.config";
-			DAL.Common.ConfigurationSettings.ConfigFileName = ConfigfileName; 
+			DAL.Common.ConfigurationSettings.ConfigFileName = "GALLELIN.config"; 
 			DAL.Common.ConfigurationSettings.CryptoKey = "<CONFIG_CRYPTO_KEY>"; 
 			DAL.Common.ConfigurationSettings.AppSettings.XmlRoot = "configuration/appSettings"; 
 
@@ -157,7 +156,6 @@ namespace ApplicationBase
 			
 			_Server.Info = new DBAL.ServerConnectionInfo(serverStr, new DBAL.LoginInfo(loginStr, password )); 
 
-			int startResult=0;
 			bool restart = false; 
 
 			try 
@@ -290,7 +288,7 @@ namespace ApplicationBase
 				Dispose(); 
 			} 
 
-			return startResult;
+			return 0;
 		}
 									
 		virtual protected bool ForceDatabaseUpToDate() 
@@ -416,14 +414,11 @@ namespace ApplicationBase
 				
 				string defGalleLinDatenPath = @"C:\GalleLin Daten";
 				
-				string GalleLinDatenPath = @"C:\GalleLin Daten";
-
 				string PathExistCheckCommandString = "SELECT Wert FROM $KONSTANTEN$ WHERE Kennung = 'PFADNAMEN' AND Nummer = 99"; 
 					   
 				PathExistCheckCommandString = Tabellennamen.ReplaceTablenames(PathExistCheckCommandString);  
 
-				string resultValue =  (string)Database.ServerConnection.ExecuteScalar(PathExistCheckCommandString);  
-				GalleLinDatenPath = resultValue; 
+				string GalleLinDatenPath =  (string)Database.ServerConnection.ExecuteScalar(PathExistCheckCommandString);  
 
 				if(GalleLinDatenPath == "")
 				{ 
