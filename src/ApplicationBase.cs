@@ -96,7 +96,7 @@ namespace ApplicationBase
 			else 
 			{ 
 				DAL.Common.ConfigurationSettings.AppSettings["Servername"] = dlg.Info.Server; 
-				DAL.Common.ConfigurationSettings.AppSettings["Benutzername"] = ((DBAL.UserInfo)dlg.Info.LoginInfo).LoginName; 
+				DAL.Common.ConfigurationSettings.AppSettings["Benutzername"] = dlg.Info.LoginInfo.LoginName; 
 				DAL.Common.ConfigurationSettings.AppSettings["Passwort"] = dlg.Info.LoginInfo.Password;  
 				_Server.Info = dlg.Info;
 				return dlg.DBLoginResult;

@@ -63,7 +63,7 @@ namespace DBAL.Forms
 
 		private void ButtonOK_Click(object sender, EventArgs e)
 		{
-			Info = new ServerConnectionInfo(TextBoxServer.Text, new UserInfo(TextBoxLogin.Text, TextBoxPassword.Text));
+			Info = new ServerConnectionInfo(TextBoxServer.Text, new LoginInfo(TextBoxLogin.Text, TextBoxPassword.Text));
 			DBLoginResult = DBLoginResult.OK;
 			Close();
 		}

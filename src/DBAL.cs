@@ -16,15 +16,6 @@ namespace DBAL
 		}
 	}
 
-	/// <exdoc>Anmeldung mit Benutzername und Passwort, wie sie der ServerLoginDialog liefert.</exdoc> 
-	public class UserInfo : LoginInfo
-	{
-		/// <exdoc>Ctor.</exdoc> 
-		public UserInfo(string LoginName, string Password) : base(LoginName, Password)
-		{
-		}
-	}
-
 	/// <exdoc>Server und Anmeldung einer Verbindung.</exdoc> 
 	public class ServerConnectionInfo
 	{
